@@ -1,0 +1,66 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using Mirror;
+
+public class ZombieMovement : NetworkBehaviour
+{
+    public float speed = 5f;
+
+    private Transform closestPlayer;
+
+    public AudioSource audioSource;
+    public List<AudioClip> audioClips;
+
+    void Start()
+    {
+        audioClips = new List<AudioClip>();
+        closestPlayer = GetClosestPlayer();
+    }
+
+    void Update()
+    {
+        transform.position = Vector2.MoveTowards(transform.position, closestPlayer.position, speed * Time.deltaTime);
+
+        if(!audioSource.isPlaying)
+        {
+            PlaySound();
+        }
+    }
+
+    private IEnumerator PlaySound()
+    {
+        yield return new WaitForSecondsRealtime(Random.Range(5, 20));
+        audioSource.PlayOneShot(audioClips[Random.Range(0, audioClips.Count)]);
+    }
+
+    Transform GetClosestPlayer()
+    {
+        List<Transform> targets = new List<Transform>();
+
+        foreach (GameObject players in GameObject.FindGameObjectsWithTag("Player"))
+        {
+            targets.Add(players.transform);
+        }
+
+        Transform bestTarget = null;
+        float closestDistanceSqr = Mathf.Infinity;
+        Vector3 currentPosition = transform.position;
+        foreach (Transform potentialTarget in targets)
+        {
+            float dSqrToTarget = Vector2.Distance(potentialTarget.position, currentPosition);
+            if (dSqrToTarget < closestDistanceSqr)
+            {
+                bestTarget = potentialTarget;
+                closestDistanceSqr = dSqrToTarget;
+            }
+        }
+
+        return bestTarget;
+    }
+
+    private void OnCollisionEnter2D(Collision2D collision)
+    {
+        closestPlayer = GetClosestPlayer();
+    }
+}

@@ -1,0 +1,81 @@
+using Mirror;
+using System.Collections;
+using UnityEngine;
+
+public class BossMovement : NetworkBehaviour
+{
+    public Animator animator;
+
+    private bool isMoving;
+    private bool isJumping;
+
+    private Rigidbody2D rb;
+   
+    void Start()
+    {
+        rb = this.gameObject.GetComponent<Rigidbody2D>();
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        if (animator.enabled == true && isMoving == false)
+        {
+            StartCoroutine(EnableMovement());
+        }
+
+        if(isJumping == false && isMoving == true)
+        {
+            isJumping = true;
+            StartCoroutine(Jump());
+        }
+
+        if(isMoving == true)
+        {
+            StartCoroutine(MoveInARandomWay());
+        }
+    }
+
+    IEnumerator EnableMovement()
+    {
+        yield return new WaitForSecondsRealtime(3);
+        CmdEnableMovement();
+    }
+
+    IEnumerator Jump()
+    {
+        yield return new WaitForSecondsRealtime(2);
+        CmdJump();
+    }
+
+    IEnumerator MoveInARandomWay()
+    {
+        yield return new WaitForSecondsRealtime(1);
+        CmdMoveInARandomWay();
+    }
+
+    [ClientRpc]
+    void CmdJump()
+    {
+        // This is the boss, and we make it jump
+        Debug.Log("Boss Jump");
+        rb.AddForce(new Vector2(0, Random.Range(300, 700)));
+        isJumping = false;
+    }
+
+    [ClientRpc]
+    void CmdEnableMovement()
+    {
+        // This is the boss, enable movement
+        animator.Play("monster_dirt_walk");
+        isMoving = true;
+    }
+
+    [ClientRpc]
+    void CmdMoveInARandomWay()
+    {
+        // This is the boss, enable movement and give him a random movement
+        rb.AddForce(new Vector2(Random.Range(-100,100), 0));
+    }
+
+}
