@@ -12,9 +12,10 @@ public class ZombieMovement : NetworkBehaviour
     public AudioSource audioSource;
     public List<AudioClip> audioClips;
 
+    bool isGroaning;
+
     void Start()
     {
-        audioClips = new List<AudioClip>();
         closestPlayer = GetClosestPlayer();
     }
 
@@ -22,9 +23,10 @@ public class ZombieMovement : NetworkBehaviour
     {
         transform.position = Vector2.MoveTowards(transform.position, closestPlayer.position, speed * Time.deltaTime);
 
-        if(!audioSource.isPlaying)
+        if(!audioSource.isPlaying && !isGroaning)
         {
-            PlaySound();
+            isGroaning = true;
+            StartCoroutine(PlaySound());
         }
     }
 
@@ -32,6 +34,7 @@ public class ZombieMovement : NetworkBehaviour
     {
         yield return new WaitForSecondsRealtime(Random.Range(5, 20));
         audioSource.PlayOneShot(audioClips[Random.Range(0, audioClips.Count)]);
+        isGroaning = false;
     }
 
     Transform GetClosestPlayer()
