@@ -228,8 +228,9 @@ public class Game
         string weapon = player.GetComponent<ShootRocket>().enabled ? "RPG" : "gun";
         text.Append($"player at {body.position} scale {body.localScale.x} health {healthBar.value}/{healthBar.maxValue} {weapon} ");
         text.Append(!keys.isStarted ? "in the plane\n" : body.Find("Parachute").gameObject.activeSelf ? "under its parachute\n" : "on foot\n");
+        string shown = plane.transform.localScale.x < 1 ? "hidden" : "shown";
         string flying = plane.GetComponent<Animator>().enabled ? "flying" : "parked";
-        text.Append($"plane at {plane.transform.position} scale {plane.transform.localScale.x} {flying}\n");
+        text.Append($"plane at {plane.transform.position} {shown}, {flying}\n");
         text.Append($"camera at {Camera.main.transform.position} PPU {Camera.main.GetComponent<PixelPerfectCamera>().assetsPPU}\n");
         text.Append($"ready panel {Shown(manager.ReadyPlane)}, tutorial video {Shown(tutorial.TutorialVideo)}\n");
         GameObject[] zombies = GameObject.FindGameObjectsWithTag("Zombie");
@@ -244,7 +245,7 @@ public class Game
             string awake = animator.enabled ? "awake " + animator.state : "asleep";
             text.Append($"boss at {boss.transform.position} {awake}, health bar {boss.transform.Find("Square").Find("HealthBoss").localScale.x:0.##}\n");
         }
-        text.Append($"crate {Shown(crate)}, tiles left {Enumerable.Range(-26, 10).Count(x => ground.GetTile(new Vector3Int(x, -1)) != null)}\n");
+        text.Append($"crate {(GameObject.Find("Crate") == null ? "gone" : "standing")}, tiles left {Enumerable.Range(-26, 10).Count(x => ground.GetTile(new Vector3Int(x, -1)) != null)}\n");
         text.Append($"sounds: {string.Join(", ", AudioSource.played.Skip(soundsShown).Select(p => p.clip.name))}\n");
         soundsShown = AudioSource.played.Count;
         return text.ToString();

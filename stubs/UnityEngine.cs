@@ -233,17 +233,17 @@ namespace UnityEngine
             return children[index];
         }
 
-        public Transform Find(string n)
+        public Transform Find(string name)
         {
-            return children.FirstOrDefault(child => child.name == n);
+            return children.FirstOrDefault(child => child.name == name);
         }
 
-        public void SetParent(Transform p, bool worldPositionStays)
+        public void SetParent(Transform parent, bool worldPositionStays)
         {
             Vector3 world = position;
             GameObject.roots.Remove(gameObject);
-            parent = p;
-            p.children.Add(this);
+            this.parent = parent;
+            parent.children.Add(this);
             if (worldPositionStays)
             {
                 position = world;

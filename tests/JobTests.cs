@@ -48,6 +48,7 @@ public class JobTests
         var game = new Game();
         game.Command("ready");
         game.Command("cancel");
+        Assert.StartsWith("unknown command", game.Command("fly"));
         game.Command("wait 1");
         Assert.Equal(0.01f, game.plane.transform.localScale.x);
         Assert.All(Enumerable.Range(0, 4), i => Assert.False(game.player.transform.GetChild(i).gameObject.activeSelf));
