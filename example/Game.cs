@@ -227,7 +227,7 @@ public class Game
         Transform body = player.transform;
         string weapon = player.GetComponent<ShootRocket>().enabled ? "RPG" : "gun";
         text.Append($"player at {body.position} scale {body.localScale.x} health {healthBar.value}/{healthBar.maxValue} {weapon} ");
-        text.Append(!keys.isStarted ? "in the plane\n" : body.Find("Parachute").gameObject.activeSelf ? "under its parachute\n" : "on foot\n");
+        text.Append(!keys.isStarted ? "in the plane\n" : keys.parachute.activeSelf ? "under its parachute\n" : "on foot\n");
         string shown = plane.transform.localScale.x < 1 ? "hidden" : "shown";
         string flying = plane.GetComponent<Animator>().enabled ? "flying" : "parked";
         text.Append($"plane at {plane.transform.position} {shown}, {flying}\n");
