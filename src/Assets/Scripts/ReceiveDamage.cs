@@ -78,42 +78,45 @@ public class ReceiveDamage : NetworkBehaviour
         if(isServer)
         {
             currentHealth = currentHealth - amount;
+        }
 
-            if (this.gameObject.tag == "Player")
+        if (this.gameObject.tag == "Player")
+        {
+            if(isLocalPlayer)
             {
-                if(isLocalPlayer)
-                {
-                    GameObject.Find("HealthBarBig").GetComponent<Slider>().value = currentHealth;
-                }
-                this.gameObject.transform.Find("Square").gameObject.transform.Find("HealthPlayer").transform.localPosition -= new Vector3(0.05f, 0);
-                this.gameObject.transform.Find("Square").gameObject.transform.Find("HealthPlayer").transform.localScale -= new Vector3(0.1f, 0);
+                GameObject.Find("HealthBarBig").GetComponent<Slider>().value = currentHealth;
             }
-            if (this.gameObject.tag == "Zombie")
-            {
-                this.gameObject.transform.Find("Square").gameObject.transform.Find("HealthZombie").transform.localPosition = new Vector3(-0.24f, 0f, -1f);
-                this.gameObject.transform.Find("Square").gameObject.transform.Find("HealthZombie").transform.localScale = new Vector2(0.47f, 0.76f);
-            }
-            if(this.gameObject.tag == "Boss")
+            this.gameObject.transform.Find("Square").gameObject.transform.Find("HealthPlayer").transform.localPosition -= new Vector3(0.05f, 0);
+            this.gameObject.transform.Find("Square").gameObject.transform.Find("HealthPlayer").transform.localScale -= new Vector3(0.1f, 0);
+        }
+        if (this.gameObject.tag == "Zombie")
+        {
+            this.gameObject.transform.Find("Square").gameObject.transform.Find("HealthZombie").transform.localPosition = new Vector3(-0.24f, 0f, -1f);
+            this.gameObject.transform.Find("Square").gameObject.transform.Find("HealthZombie").transform.localScale = new Vector2(0.47f, 0.76f);
+        }
+        if(this.gameObject.tag == "Boss")
+        {
+            if(isServer)
             {
                 CmdEnableAnimationBoss();
                 RpcEnableAnimationBoss();
-                this.gameObject.transform.Find("Square").gameObject.transform.Find("HealthBoss").transform.localPosition -= new Vector3(0.025f, 0f);
-                this.gameObject.transform.Find("Square").gameObject.transform.Find("HealthBoss").transform.localScale -= new Vector3(0.05f, 0f);
+            }
+            this.gameObject.transform.Find("Square").gameObject.transform.Find("HealthBoss").transform.localPosition -= new Vector3(0.025f, 0f);
+            this.gameObject.transform.Find("Square").gameObject.transform.Find("HealthBoss").transform.localScale -= new Vector3(0.05f, 0f);
+        }
+
+        if (isServer && currentHealth <= 0)
+        {
+            if (destroyOnDeath)
+            {
+                Destroy(this.gameObject);
             }
 
-            if (currentHealth <= 0)
+            else
             {
-                if (destroyOnDeath)
-                {
-                    Destroy(this.gameObject);
-                }
+                currentHealth = maxHealth;
 
-                else
-                {
-                    currentHealth = maxHealth;
-
-                    RpcRespawn();
-                }
+                RpcRespawn();
             }
         }
 

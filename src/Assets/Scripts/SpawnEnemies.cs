@@ -9,7 +9,10 @@ public class SpawnEnemies : NetworkBehaviour
 
     void Start()
     {
-        InvokeRepeating("SpawnEnemy", spawnInterval, spawnInterval);
+        if (isServer)
+        {
+            InvokeRepeating("SpawnEnemy", spawnInterval, spawnInterval);
+        }
     }
 
     private void SpawnEnemy()

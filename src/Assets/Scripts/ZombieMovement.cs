@@ -21,7 +21,14 @@ public class ZombieMovement : NetworkBehaviour
 
     void Update()
     {
-        transform.position = Vector2.MoveTowards(transform.position, closestPlayer.position, speed * Time.deltaTime);
+        if (closestPlayer != null)
+        {
+            transform.position = Vector2.MoveTowards(transform.position, closestPlayer.position, speed * Time.deltaTime);
+        }
+        else
+        {
+            closestPlayer = GetClosestPlayer();
+        }
 
         if(!audioSource.isPlaying && !isGroaning)
         {

@@ -8,6 +8,8 @@ public class BossMovement : NetworkBehaviour
 
     private bool isMoving;
     private bool isJumping;
+    private bool isWaking;
+    private bool isWandering;
 
     private Rigidbody2D rb;
    
@@ -19,8 +21,9 @@ public class BossMovement : NetworkBehaviour
     // Update is called once per frame
     void Update()
     {
-        if (animator.enabled == true && isMoving == false)
+        if (animator.enabled == true && isMoving == false && isWaking == false)
         {
+            isWaking = true;
             StartCoroutine(EnableMovement());
         }
 
@@ -30,8 +33,9 @@ public class BossMovement : NetworkBehaviour
             StartCoroutine(Jump());
         }
 
-        if(isMoving == true)
+        if(isMoving == true && isWandering == false)
         {
+            isWandering = true;
             StartCoroutine(MoveInARandomWay());
         }
     }
@@ -76,6 +80,7 @@ public class BossMovement : NetworkBehaviour
     {
         // This is the boss, enable movement and give him a random movement
         rb.AddForce(new Vector2(Random.Range(-100,100), 0));
+        isWandering = false;
     }
 
 }

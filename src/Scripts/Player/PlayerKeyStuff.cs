@@ -52,10 +52,10 @@ public class PlayerKeyStuff : NetworkBehaviour
         }
         weaponNumber = 0;
         localSwapWeapon();
-        if (isServer)
+        if (isServer && isLocalPlayer)
         {
             RpcSwapWeapon();
-        } else
+        } else if (isLocalPlayer)
         {
             CmdSwapWeapon();
         }
