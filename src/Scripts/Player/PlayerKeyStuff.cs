@@ -366,7 +366,7 @@ public class PlayerKeyStuff : NetworkBehaviour
     void RpcSwapWeapon()
     {
         Debug.Log("ClientRpc swap");
-        if (isLocalPlayer)
+        if (isLocalPlayer || isServer)
         {
             return;
         }
