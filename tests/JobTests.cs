@@ -274,13 +274,13 @@ public class JobTests
         Assert.Equal(0.92375f, Bar(game.boss, "HealthBoss").localScale.x, 0.0001);
         game.Command("wait 3.1");
         Assert.Equal("monster_dirt_walk", animator.state);
-        var pushes = new System.Collections.Generic.HashSet<float>();
+        var speeds = new System.Collections.Generic.HashSet<float>();
         for (int frame = 0; frame < 49; frame++)
         {
             game.Command("wait 0.02");
-            pushes.Add(game.boss.GetComponent<Rigidbody2D>().velocity.x);
+            speeds.Add(game.boss.GetComponent<Rigidbody2D>().velocity.x);
         }
-        Assert.True(pushes.Count <= 2);
+        Assert.True(speeds.Count <= 2);
         AimAndClick(game, game.boss);
         AimAndClick(game, game.boss);
         Until(game, () => !game.boss.activeInHierarchy, 1);
