@@ -80,7 +80,7 @@ public class GameManager : NetworkBehaviour
     IEnumerator SetPlayerBackActive()
     {
         yield return new WaitForSeconds(4);
-        TargetSetPlayerBackActive();
+        RpcSetPlayerBackActive();
         GameObject[] allPlayers = GameObject.FindGameObjectsWithTag("Player");
         foreach (GameObject player in allPlayers)
         {
@@ -89,7 +89,7 @@ public class GameManager : NetworkBehaviour
     }
 
     [ClientRpc]
-    void TargetSetPlayerBackActive()
+    void RpcSetPlayerBackActive()
     {
         GameObject[] allPlayers = GameObject.FindGameObjectsWithTag("Player");
         foreach (GameObject player in allPlayers)

@@ -43,23 +43,23 @@ public class BossMovement : NetworkBehaviour
     IEnumerator EnableMovement()
     {
         yield return new WaitForSecondsRealtime(3);
-        CmdEnableMovement();
+        RpcEnableMovement();
     }
 
     IEnumerator Jump()
     {
         yield return new WaitForSecondsRealtime(2);
-        CmdJump();
+        RpcJump();
     }
 
     IEnumerator MoveInARandomWay()
     {
         yield return new WaitForSecondsRealtime(1);
-        CmdMoveInARandomWay();
+        RpcMoveInARandomWay();
     }
 
     [ClientRpc]
-    void CmdJump()
+    void RpcJump()
     {
         // This is the boss, and we make it jump
         Debug.Log("Boss Jump");
@@ -68,7 +68,7 @@ public class BossMovement : NetworkBehaviour
     }
 
     [ClientRpc]
-    void CmdEnableMovement()
+    void RpcEnableMovement()
     {
         // This is the boss, enable movement
         animator.Play("monster_dirt_walk");
@@ -76,7 +76,7 @@ public class BossMovement : NetworkBehaviour
     }
 
     [ClientRpc]
-    void CmdMoveInARandomWay()
+    void RpcMoveInARandomWay()
     {
         // This is the boss, enable movement and give him a random movement
         rb.AddForce(new Vector2(Random.Range(-100,100), 0));
