@@ -94,13 +94,13 @@ public class Game
         planeAnimator.enabled = false;
         planeAnimator.clips["plane_drop"] = t => plane.transform.position = new Vector3(-10 + 25 * t, 11.6f);
 
-        GameObject readyPlane = new GameObject("ReadyPlane");
+        GameObject readyPanel = new GameObject("ReadyPanel");
         healthBar = new GameObject("HealthBarBig").AddComponent<Slider>();
         GameObject tutorialVideo = new GameObject("TutorialVideo");
         tutorialVideo.AddComponent<VideoPlayer>().length = 3;
         tutorial = tutorialVideo.AddComponent<TutorialScript>();
         tutorial.TutorialVideo = tutorialVideo;
-        tutorial.ReadyPanel = readyPlane;
+        tutorial.ReadyPanel = readyPanel;
         tutorialVideo.SetActive(false);
 
         // The floor from x -10; a gap; the destructible ground from x -26 to -16; the limit below.
@@ -135,7 +135,7 @@ public class Game
 
         manager = new GameObject("GameManager").AddComponent<GameManager>();
         manager.plane = plane;
-        manager.ReadyPlane = readyPlane;
+        manager.ReadyPanel = readyPanel;
         manager.ZombieSpawns = new[] { spawn };
 
         networkManager.GetComponent<NetworkManager>().StartHost();
@@ -232,7 +232,7 @@ public class Game
         string flying = plane.GetComponent<Animator>().enabled ? "flying" : "parked";
         text.Append($"plane at {plane.transform.position} {shown}, {flying}\n");
         text.Append($"camera at {Camera.main.transform.position} PPU {Camera.main.GetComponent<PixelPerfectCamera>().assetsPPU}\n");
-        text.Append($"ready panel {Shown(manager.ReadyPlane)}, tutorial video {Shown(tutorial.TutorialVideo)}\n");
+        text.Append($"ready panel {Shown(manager.ReadyPanel)}, tutorial video {Shown(tutorial.TutorialVideo)}\n");
         GameObject[] zombies = GameObject.FindGameObjectsWithTag("Zombie");
         text.Append($"zombies {zombies.Length}: {string.Join(" ", zombies.Select(z => z.transform.position))}\n");
         if (GameObject.Find("Boss") == null)

@@ -53,11 +53,11 @@ public class JobTests
         Assert.Equal(0.01f, game.plane.transform.localScale.x);
         Assert.All(Enumerable.Range(0, 4), i => Assert.False(game.player.transform.GetChild(i).gameObject.activeSelf));
         Assert.False(game.spawn.activeSelf);
-        Assert.True(game.manager.ReadyPlane.activeSelf);
+        Assert.True(game.manager.ReadyPanel.activeSelf);
 
         game.Command("ready");
         game.Command("wait 0.1");
-        Assert.False(game.manager.ReadyPlane.activeSelf);
+        Assert.False(game.manager.ReadyPanel.activeSelf);
         Assert.Equal(0.01f, game.player.transform.localScale.x);
         game.Command("wait 2");
         Animator planeAnimator = game.plane.GetComponent<Animator>();
@@ -78,10 +78,10 @@ public class JobTests
         game.Command("tutorial");
         game.Command("wait 2.9");
         Assert.True(game.tutorial.TutorialVideo.activeSelf);
-        Assert.False(game.manager.ReadyPlane.activeSelf);
+        Assert.False(game.manager.ReadyPanel.activeSelf);
         game.Command("wait 0.2");
         Assert.False(game.tutorial.TutorialVideo.activeSelf);
-        Assert.True(game.manager.ReadyPlane.activeSelf);
+        Assert.True(game.manager.ReadyPanel.activeSelf);
     }
 
     [Fact]

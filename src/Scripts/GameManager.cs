@@ -13,7 +13,7 @@ public class GameManager : NetworkBehaviour
 
     public GameObject plane;
 
-    public GameObject ReadyPlane;
+    public GameObject ReadyPanel;
 
     Vector3 lastCameraPosition;
 
@@ -53,7 +53,7 @@ public class GameManager : NetworkBehaviour
                 }
                 if (readyPlayer == playerOnline && playerOnline > 0)
                 {
-                    IsReadyRemove();
+                    RpcRemoveReadyPanel();
                     isEveryoneReady = true;
                     isGameStarted = true;
                 }
@@ -128,9 +128,9 @@ public class GameManager : NetworkBehaviour
     }
 
     [ClientRpc]
-    void IsReadyRemove()
+    void RpcRemoveReadyPanel()
     {
-        ReadyPlane.SetActive(false);
+        ReadyPanel.SetActive(false);
     }
 
     void DisableSpawnZombies()
