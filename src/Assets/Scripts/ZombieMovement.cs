@@ -48,21 +48,21 @@ public class ZombieMovement : NetworkBehaviour
     {
         List<Transform> targets = new List<Transform>();
 
-        foreach (GameObject players in GameObject.FindGameObjectsWithTag("Player"))
+        foreach (GameObject player in GameObject.FindGameObjectsWithTag("Player"))
         {
-            targets.Add(players.transform);
+            targets.Add(player.transform);
         }
 
         Transform bestTarget = null;
-        float closestDistanceSqr = Mathf.Infinity;
+        float closestDistance = Mathf.Infinity;
         Vector3 currentPosition = transform.position;
         foreach (Transform potentialTarget in targets)
         {
-            float dSqrToTarget = Vector2.Distance(potentialTarget.position, currentPosition);
-            if (dSqrToTarget < closestDistanceSqr)
+            float distanceToTarget = Vector2.Distance(potentialTarget.position, currentPosition);
+            if (distanceToTarget < closestDistance)
             {
                 bestTarget = potentialTarget;
-                closestDistanceSqr = dSqrToTarget;
+                closestDistance = distanceToTarget;
             }
         }
 
