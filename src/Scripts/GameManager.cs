@@ -17,14 +17,14 @@ public class GameManager : NetworkBehaviour
 
     Vector3 lastCameraPosition;
 
-    NetworkManager nm;
+    NetworkManager networkManager;
 
     // Start is called before the first frame update
     void Start()
     {
         isGameStarted = false;
 
-        nm = GameObject.Find("NetworkManager").GetComponent<NetworkManager>();
+        networkManager = GameObject.Find("NetworkManager").GetComponent<NetworkManager>();
     }
 
     // Update is called once per frame
@@ -35,7 +35,7 @@ public class GameManager : NetworkBehaviour
             if (isGameStarted == false && isEveryoneReady == false)
             {
                 plane.transform.localScale = new Vector2(0.01f, 0.01f);
-                int playerOnline = nm.numPlayers;
+                int playerOnline = networkManager.numPlayers;
                 int readyPlayer = 0;
                 GameObject[] allPlayers = GameObject.FindGameObjectsWithTag("Player");
                 foreach (GameObject player in allPlayers)
