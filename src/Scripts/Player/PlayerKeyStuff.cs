@@ -24,7 +24,7 @@ public class PlayerKeyStuff : NetworkBehaviour
     public bool isReady;
 
     bool OnGround;
-    int isJump;
+    int jumpCount;
 
     bool JustJumpedOutOfPlane;
 
@@ -80,12 +80,12 @@ public class PlayerKeyStuff : NetworkBehaviour
             {
                 if (Input.GetKeyDown(KeyCode.Space))
                 {
-                    if (isJump == 0 || isJump == 1)
+                    if (jumpCount == 0 || jumpCount == 1)
                     {
                         rb.velocity = new Vector2(rb.velocity.x, 0);
                         rb.AddForce(new Vector2(0, 300));
                         Debug.Log("jump");
-                        isJump++;
+                        jumpCount++;
                     }
                 }
 
@@ -275,7 +275,7 @@ public class PlayerKeyStuff : NetworkBehaviour
         {
             OnGround = true;
             JustJumpedOutOfPlane = false;
-            isJump = 0;
+            jumpCount = 0;
             parachute.SetActive(false);
         }
 
@@ -296,7 +296,7 @@ public class PlayerKeyStuff : NetworkBehaviour
         if (collision.gameObject.tag == "Floor")
         {
             OnGround = true;
-            isJump = 0;
+            jumpCount = 0;
         }
     }
 
