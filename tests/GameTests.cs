@@ -4,8 +4,8 @@ using UnityEngine;
 using UnityEngine.U2D;
 using Xunit;
 
-// One test a job of shared/JOBS.md, each on the start's own scene, driven by its typed commands.
-public class JobTests
+// The game on the scene that example/ builds, driven by the commands a player types there.
+public class GameTests
 {
     static Game Land()
     {
@@ -43,7 +43,7 @@ public class JobTests
     static bool Played(string clip) => AudioSource.played.Any(p => p.clip.name == clip);
 
     [Fact]
-    public void J1_TheLobbyWaitsForReadyThenLaunchesThePlane()
+    public void TheLobbyWaitsForReadyThenLaunchesThePlane()
     {
         var game = new Game();
         game.Command("ready");
@@ -72,7 +72,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J2_TheTutorialHidesTheReadyPanelForTheVideosLength()
+    public void TheTutorialHidesTheReadyPanelForTheVideosLength()
     {
         var game = new Game();
         game.Command("tutorial");
@@ -85,7 +85,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_ThePlayerRidesThePlaneAndJumpsOut()
+    public void ThePlayerRidesThePlaneAndJumpsOut()
     {
         var game = new Game();
         game.Command("ready");
@@ -120,7 +120,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_ThePlayerRunsAndJumpsTwiceAtMost()
+    public void ThePlayerRunsAndJumpsTwiceAtMost()
     {
         Game game = Land();
         Transform body = game.player.transform;
@@ -159,7 +159,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J5_TabSwapsTheRpgAndTheGun()
+    public void TabSwapsTheRpgAndTheGun()
     {
         Game game = Land();
         foreach (bool rpg in new[] { false, true })
@@ -173,7 +173,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_TheGunShootsBulletsThatExplodeOrExpire()
+    public void TheGunShootsBulletsThatExplodeOrExpire()
     {
         Game game = Land();
         game.Command("press Tab");
@@ -196,7 +196,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J7_TheRpgBlowsUpAZombie()
+    public void TheRpgBlowsUpAZombie()
     {
         Game game = Land();
         GameObject zombie = FirstZombie(game, 1);
@@ -211,7 +211,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J8_ZombiesComeInWavesWalkToThePlayerAndGroanOneAtATime()
+    public void ZombiesComeInWavesWalkToThePlayerAndGroanOneAtATime()
     {
         var game = new Game();
         game.Command("ready");
@@ -240,7 +240,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J9_DamageShrinksTheBarsAndAPlayerAtZeroRespawns()
+    public void DamageShrinksTheBarsAndAPlayerAtZeroRespawns()
     {
         Game game = Land();
         game.Command("press Tab");
@@ -264,7 +264,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_AHitWakesTheBossThatWalksJumpsAndDies()
+    public void AHitWakesTheBossThatWalksJumpsAndDies()
     {
         Game game = Land();
         game.Command("press Tab");
@@ -293,7 +293,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_ARocketRemovesTheTilesItHits()
+    public void ARocketRemovesTheTilesItHits()
     {
         Game game = Land();
         game.Command("aim -20 -0.5");
@@ -305,7 +305,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12_TheLimitKillsZombiesAndRespawnsPlayers()
+    public void TheLimitKillsZombiesAndRespawnsPlayers()
     {
         Game game = Land();
         Transform body = game.player.transform;
